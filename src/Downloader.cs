@@ -451,8 +451,8 @@ namespace SoftwareUpdateUtility
                                 m_DownloadingFile.SoftInfo.p_szDisplayName,
                                 m_DownloadingFile.SoftInfo.p_szVersionNumber,
                                 entryDate,
-                                out_folder,
-                                out_filename
+                                out_filename,
+                                out_folder
                                 )
                         );
 

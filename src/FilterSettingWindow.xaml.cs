@@ -249,8 +249,8 @@ namespace SoftwareUpdateUtility
             }
             else
             {
-                // IsCheckAll is not reset here; if it was already true on the stored object, it
-                // still wins when the list is built again.
+                // IsCheckAll is cleared so that the checked names take effect.
+                filter.IsCheckAll = false;
                 filter.CheckedProductName = checkedProduct;
             }
 

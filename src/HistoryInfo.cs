@@ -167,7 +167,7 @@ namespace SoftwareUpdateUtility
                         eVersionCompareResult result = Common.GetUpdatedVersionCompResult(currentHistoryInfoItem.p_szVersionNumber, info.p_szVersionNumber);
                         // A comparison error also replaces the entry, so an unreadable stored
                         // version cannot block a new download from being recorded.
-                        if (result == eVersionCompareResult.CurrentVersionLower || result == eVersionCompareResult.CurrentVersionSame || result == eVersionCompareResult.CompareError)
+                        if (result == eVersionCompareResult.Newer || result == eVersionCompareResult.Same || result == eVersionCompareResult.CompareError)
                         {
                             CurrentHistroyInfoList.Remove(currentHistoryInfoItem);
                             CurrentHistroyInfoList.Add(info);

@@ -1,0 +1,14 @@
+namespace SoftwareUpdateUtility
+{
+    /// <summary>
+    /// Result of Common.GetUpdatedVersionCompResult: how the updated version stands against the
+    /// current one.
+    /// </summary>
+    public enum eVersionCompareResult
+    {
+        Newer,
+        Older,
+        Same,
+        CompareError
+    }
+}
