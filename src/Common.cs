@@ -65,6 +65,11 @@ namespace SoftwareUpdateUtility
                     }
                     else
                     {
+                        // 先頭の数字の桁数が違えば、桁の多い方が新しい (例: 10a と 9a)
+                        int curDigits = verCur[i].TakeWhile(c => '0' <= c && c <= '9').Count();
+                        int newDigits = verNew[i].TakeWhile(c => '0' <= c && c <= '9').Count();
+                        if (curDigits > 0 && newDigits > 0 && curDigits != newDigits)
+                            return (newDigits > curDigits) ? eVersionCompareResult.Newer : eVersionCompareResult.Older;
                         if (verCur[i].Length != verNew[i].Length)
                         {
                             int j;

@@ -349,7 +349,15 @@ namespace SoftwareUpdateUtility
             bool isLoggedIn = true;
             if (IsAuthInfoNeeded(softList) && m_cc == null)
             {
-                isLoggedIn = GetCookieForSecureSolvoRia();
+                try
+                {
+                    isLoggedIn = GetCookieForSecureSolvoRia();
+                }
+                catch (Exception)
+                {
+                    // ログイン通信の失敗は接続エラーとして完了通知する
+                    isLoggedIn = false;
+                }
             }
             if (!isLoggedIn)
             {
@@ -387,15 +395,15 @@ namespace SoftwareUpdateUtility
                 }
             }
 
-            // ダウンロードを中断する
-            if (m_DownloadClient.IsBusy)
+            // ダウンロードを中断する (転送を始めるスレッドと競合しないようロック内で判定する)
+            lock (DownloaderStatusLock)
             {
-                Console.WriteLine("Call WebClient.CancelAsync()");
-                m_DownloadClient.CancelAsync();
-            }
-            else
-            {
-                lock (DownloaderStatusLock)
+                if (m_DownloadClient.IsBusy)
+                {
+                    Console.WriteLine("Call WebClient.CancelAsync()");
+                    m_DownloadClient.CancelAsync();
+                }
+                else
                 {
                     if ((m_status == eStatus.GetFileStart) || (m_status == eStatus.GetFileCompletedOneFile))
                     {
@@ -772,6 +780,15 @@ namespace SoftwareUpdateUtility
             if(localStatus == eStatus.Idle)
             {
                 Console.WriteLine("DownloadClient_DownloadFileCompleted() called. Already in idle, do nothing");
+                return;
+            }
+
+            if (localStatus == eStatus.GetFileCancelled)
+            {
+                // 転送の終了と中断要求が重なった場合は、中断の後処理をスレッドで行う
+                Thread cancelThread = new Thread(new ParameterizedThreadStart(DoFileDownloadAsync));
+                cancelThread.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
+                cancelThread.Start(this);
                 return;
             }
 
@@ -1406,12 +1423,16 @@ namespace SoftwareUpdateUtility
 
                     // #POSTデータ書き込み用のStreamオブジェクトを取得する
                     Stream requestStream = objRequest.GetRequestStream();
-
-                    // #Streamオブジェクトを介してPOSTデータを指定する
-                    requestStream.Write(loginPostData, 0, loginPostData.Length);
-
-                    // #Streamオブジェクトを閉じる
-                    requestStream.Close();
+                    try
+                    {
+                        // #Streamオブジェクトを介してPOSTデータを指定する
+                        requestStream.Write(loginPostData, 0, loginPostData.Length);
+                    }
+                    finally
+                    {
+                        // #Streamオブジェクトを閉じる (書き込みに失敗しても閉じる)
+                        requestStream.Close();
+                    }
 
                     // #WebRequestの実行
                     WebResponse response = null;

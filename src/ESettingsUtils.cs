@@ -183,13 +183,14 @@ namespace SoftwareUpdateUtility
 
         public static bool IsExistDownloadFolderPathInReg()
         {
-            // The key handle is never closed on this path.
-            RegistryKey topRegKey = Registry.CurrentUser.OpenSubKey(HKCU_SUB_KEY, false);
-            if (topRegKey != null)
+            using (RegistryKey topRegKey = Registry.CurrentUser.OpenSubKey(HKCU_SUB_KEY, false))
             {
-                if (topRegKey.GetValue(KEY_DL_FOLDER_PATH) != null)
+                if (topRegKey != null)
                 {
-                    return true;
+                    if (topRegKey.GetValue(KEY_DL_FOLDER_PATH) != null)
+                    {
+                        return true;
+                    }
                 }
             }
             return false;

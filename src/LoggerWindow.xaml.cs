@@ -52,7 +52,10 @@ namespace SoftwareUpdateUtility
                                 message.Time, message.Level, message.Tag, message.Message);
                     }
                 }
-                catch { }
+                catch (System.Exception ex)
+                {
+                    MessageBox.Show(this, ex.Message, saveFileDialog.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
     }

@@ -1017,7 +1017,8 @@ namespace SoftwareUpdateUtility
                 index++;
             }
 
-            UpdateCategoryTabInfo("All");
+            selectedTab = "All";
+            UpdateCategoryTabInfo(selectedTab);
             return isupdate;
         }
 
@@ -1161,9 +1162,9 @@ namespace SoftwareUpdateUtility
                 }
 
                 bool isupdateTarget;
-                if (dictHistoryData.ContainsKey(p.p_szAppTag))
+                if (mHistoryInfoList.ContainsKey(p.p_szAppTag))
                 {
-                    isupdateTarget = dictHistoryData[p.p_szAppTag];
+                    isupdateTarget = CheckUpdateTargetVersion(p.p_szVersionNumber, mHistoryInfoList[p.p_szAppTag].p_szVersionNumber);
                 }
                 else
                 {
