@@ -71,7 +71,6 @@ namespace SoftwareUpdateUtility
             }
         }
         #endregion
-        private Dictionary<string, bool> dictHistoryData = new Dictionary<string, bool>();
         #region コンストラクタ
 
         private const string TAG = "MainUI";
@@ -1117,11 +1116,6 @@ namespace SoftwareUpdateUtility
                     {
                         var history = mHistoryInfoList[p.p_szAppTag];
                         var isupdateTarget = CheckUpdateTargetVersion(p.p_szVersionNumber, history.p_szVersionNumber);
-                        if (!dictHistoryData.ContainsKey(p.p_szAppTag))
-                        {
-                            dictHistoryData.Add(p.p_szAppTag, isupdateTarget);
-                        }
-
                         if (isupdateTarget)
                         {
                             tmpSoftList.Add(p);
