@@ -967,8 +967,8 @@ namespace SoftwareUpdateUtility
                         bool isContain = false;
                         foreach (var tmpProductName in checkedProductNameList)
                         {
-                            var house = p.p_szProduct.Split('\n');
-                            if (house != null && house.Contains(tmpProductName))
+                            var productNames = p.p_szProduct.Split('\n');
+                            if (productNames != null && productNames.Contains(tmpProductName))
                             {
                                 isContain = true;
                                 break;
@@ -999,8 +999,8 @@ namespace SoftwareUpdateUtility
                         bool isContain = false;
                         foreach (var tmpProductName in checkedProductNameList)
                         {
-                            var house = p.p_szProduct.Split('\n');
-                            if (house != null && house.Contains(tmpProductName))
+                            var productNames = p.p_szProduct.Split('\n');
+                            if (productNames != null && productNames.Contains(tmpProductName))
                             {
                                 isContain = true;
                                 break;
@@ -1143,8 +1143,8 @@ namespace SoftwareUpdateUtility
                     bool isContain = false;
                     foreach (var tmpProductName in checkedProductNameList)
                     {
-                        var house = p.p_szProduct.Split('\n');
-                        if (house != null && house.Contains(tmpProductName))
+                        var productNames = p.p_szProduct.Split('\n');
+                        if (productNames != null && productNames.Contains(tmpProductName))
                         {
                             isContain = true;
                             break;
