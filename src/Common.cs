@@ -14,11 +14,11 @@ namespace SoftwareUpdateUtility
         }
         public static bool IsUpperLatin(char c)
         {
-            return ('A' <= c && c <= 'Z') || (((char)65313) <= c && c <= ((char)65338));
+            return ('A' <= c && c <= 'Z') || ('Ａ' <= c && c <= 'Ｚ');
         }
         public static bool IsLowerLatin(char c)
         {
-            return ('a' <= c && c <= 'z') || (((char)65345) <= c && c <= ((char)65370));
+            return ('a' <= c && c <= 'z') || ('ａ' <= c && c <= 'ｚ');
         }
         private const string NO_MINOR_VERSION = "NO_MINOR";
         public static eVersionCompareResult GetUpdatedVersionCompResult(string currentVer, string updatedVer)
@@ -78,14 +78,14 @@ namespace SoftwareUpdateUtility
                                 int start = verCur[i].Length;
                                 int last = verNew[i].Length;
                                 for (j = start; j < last; j++)
-                                    verCur[i] = verCur[i].ToString().Insert(j, "*");
+                                    verCur[i] = verCur[i].Insert(j, "*");
                             }
                             else
                             {
                                 int start = verNew[i].Length;
                                 int last = verCur[i].Length;
                                 for (j = start; j < last; j++)
-                                    verNew[i] = verNew[i].ToString().Insert(j, "*");
+                                    verNew[i] = verNew[i].Insert(j, "*");
                             }
                         }
                         for (int k = 0; k < verCur[i].Length; k++)
@@ -168,7 +168,7 @@ namespace SoftwareUpdateUtility
                 //OutputPathは展開先のフォルダ
                 var inZip2 = (Shell32.Folder)objShell.InvokeMember("NameSpace", System.Reflection.BindingFlags.InvokeMethod, null, objShellObj, new object[] { outPath });
 
-                inZip2.CopyHere(inZip1.Items(), (object)(0x10 | 0x4));
+                inZip2.CopyHere(inZip1.Items(), 0x10 | 0x4);
 
             }
             catch

@@ -111,7 +111,7 @@ namespace SoftwareUpdateUtility
             Binary,
             Manual
         };
-        private bool? isCheckAll = (System.Boolean?)false;
+        private bool? isCheckAll = false;
         List<CategoryData> lstofTabItems = new List<CategoryData>();
 
         // とっても荒業かも
@@ -1534,7 +1534,7 @@ namespace SoftwareUpdateUtility
             {
                 if (tmpSoftwareInfoItems.All(item => item.Check == true))
                 {
-                    CheckAll = (System.Boolean?)true;
+                    CheckAll = true;
                 }
                 else if (tmpSoftwareInfoItems.Any(item => item.Check == true))
                 {
@@ -1542,12 +1542,12 @@ namespace SoftwareUpdateUtility
                 }
                 else
                 {
-                    CheckAll = (System.Boolean?)false;
+                    CheckAll = false;
                 }
             }
             else
             {
-                CheckAll = (System.Boolean?)false;
+                CheckAll = false;
             }
 
         }
