@@ -1038,12 +1038,12 @@ namespace SoftwareUpdateUtility
 
         private string GetLocalServerInfoFilePath()
         {
-            return Path.Combine(DownloaderWorkDir.WorkDirectory, "systeminfo.xml");
+            return Path.Combine(DownloaderWorkDir.WorkDirectory, Common.szSystemInfoXMLFileName);
         }
 
         private string GetLocalSoftwareInfoFilePath()
         {
-            return Path.Combine(DownloaderWorkDir.WorkDirectory, "softwareinfo.xml");
+            return Path.Combine(DownloaderWorkDir.WorkDirectory, Common.szSoftwareInfoXMLFileName);
         }
 
         private string GetDownloadFolderPath()

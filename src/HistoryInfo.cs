@@ -284,7 +284,7 @@ namespace SoftwareUpdateUtility
             // "skip file access".
             try
             {
-                string path = Path.Combine(DownloaderWorkDir.HistoryInfoDirectory, "downloadhistory.xml");
+                string path = Path.Combine(DownloaderWorkDir.HistoryInfoDirectory, Common.szHistoryInfoXMLFileName);
 
                 Console.WriteLine("GetHistoryInfoFilePath() path: " + path);
                 return path;
