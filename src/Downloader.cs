@@ -983,8 +983,7 @@ namespace SoftwareUpdateUtility
 
                         // コンフィグ読み取り
                         ServerInfoBase.LoadFromFileAsList(ref result, filename);
-                        FilterInfo filter;
-                        filter = FilterInfo.LoadFromFile(filename);
+                        FilterInfo filter = FilterInfo.LoadFromFile(filename);
 
                         // アプリ情報を通知
                         arg.Result = eResult.Success;
@@ -1096,17 +1095,13 @@ namespace SoftwareUpdateUtility
                 }
 
                 // ダウンロード時のドライブをチェックする (最大ファイル分だけあればOKなはず)
-                string sRoot;
-                sRoot = Path.GetPathRoot(GetDownloadTempFolderPath());
-                string sDrive;
-                sDrive = sRoot.Substring(0, 1);
+                string sRoot = Path.GetPathRoot(GetDownloadTempFolderPath());
+                string sDrive = sRoot.Substring(0, 1);
 
-                DriveInfo drive;
-                drive = new DriveInfo(sDrive);
+                DriveInfo drive = new DriveInfo(sDrive);
                 if (drive.IsReady == true)
                 {
-                    long freeSize;
-                    freeSize = drive.TotalFreeSpace;
+                    long freeSize = drive.TotalFreeSpace;
                     if (freeSize <= max)
                     {
                         return false;
@@ -1132,8 +1127,7 @@ namespace SoftwareUpdateUtility
                 Console.WriteLine("Drive: " + sDrive);
                 if (drive.IsReady == true)
                 {
-                    long freeSize;
-                    freeSize = drive.TotalFreeSpace;
+                    long freeSize = drive.TotalFreeSpace;
                     if (freeSize > total)
                     {
                         Console.WriteLine("IsDriveFreeSizeValid() Total: " + total + " / free: " + freeSize + " -> OK");
@@ -1462,10 +1456,6 @@ namespace SoftwareUpdateUtility
                             Console.WriteLine("[SetCookieForSecureSolvoRia] Successfully Get CookieContainer");
                             return true;    // ログイン成功->リトライしない
                         }
-                    }
-                    catch
-                    {
-                        throw;
                     }
                     finally
                     {

@@ -549,9 +549,7 @@ namespace SoftwareUpdateUtility
                     mSoftwareInfoItems[arg.Index].Status = Properties.Resources.S_DOWNLOADING;
                 }
 
-                string str;
-                str = string.Format("{0}: {3} % - {1}/{2}", Properties.Resources.S_PROGRESS, mDownloadCnt, mDownloadTotal, arg.Percentage);
-                TextBlockProgress.Text = str;
+                TextBlockProgress.Text = string.Format("{0}: {3} % - {1}/{2}", Properties.Resources.S_PROGRESS, mDownloadCnt, mDownloadTotal, arg.Percentage);
                 ProgressBar.Value = arg.Percentage;
             }
         }
