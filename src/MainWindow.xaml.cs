@@ -1156,20 +1156,13 @@ namespace SoftwareUpdateUtility
                 bool isupdateTarget;
                 if (mHistoryInfoList.ContainsKey(p.p_szAppTag))
                 {
-                    isupdateTarget = CheckUpdateTargetVersion(p.p_szVersionNumber, mHistoryInfoList[p.p_szAppTag].p_szVersionNumber);
-                }
-                else
-                {
-                    isupdateTarget = downloadedproduct.Count > 0 ? downloadedproduct.Contains(p.p_szAppTag) : true;
-                }
-
-                if (mHistoryInfoList.ContainsKey(p.p_szAppTag))
-                {
                     var history = mHistoryInfoList[p.p_szAppTag];
+                    isupdateTarget = CheckUpdateTargetVersion(p.p_szVersionNumber, history.p_szVersionNumber);
                     mSoftwareInfoItems.Add(new SoftwareInfoAdapter(index, p.p_szDisplayName, history.p_szVersionNumber, p.p_szVersionNumber, isupdateTarget, GetDownloaedStatus(p.p_szAppTag), p, p.p_szCategory, p.p_szKind));
                 }
                 else
                 {
+                    isupdateTarget = downloadedproduct.Count > 0 ? downloadedproduct.Contains(p.p_szAppTag) : true;
                     mSoftwareInfoItems.Add(new SoftwareInfoAdapter(index, p.p_szDisplayName, Properties.Resources.S_NOTDOWNLOADED, p.p_szVersionNumber, isupdateTarget, GetDownloaedStatus(p.p_szAppTag), p, p.p_szCategory, p.p_szKind));
                 }
 
